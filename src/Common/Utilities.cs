@@ -82,7 +82,7 @@ namespace ZALDETIX.LyncFEService.Common
 
             // This string mactches regular expression: FromSipUriRegex="^sip:([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})(\]?)(:[0-9]{1,5})?"
             // http://blogs.technet.com/b/csps/archive/2012/09/26/improved-lync-from-header-validation-in-cumulative-update-5.aspx
-            const string Pattern = @"sip:([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,4}|[0-9]{1,3})";
+            const string Pattern = @"sip:([a-zA-Z0-9_\-\.]+)@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.)|(([a-zA-Z0-9\-]+\.)+))([a-zA-Z]{2,}|[0-9]{1,3})";
             var regex = new Regex(Pattern, RegexOptions.IgnoreCase);
             var match = regex.Match(text);
             return match.Value;
