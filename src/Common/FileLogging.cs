@@ -64,9 +64,9 @@ namespace ZALDETIX.LyncFEService.Common
             _task.Wait(TimeSpan.FromMinutes(5));
         }
 
-        public void ToTrace(TraceLevel level, string source, string message, Exception ex = null)
+        public void ToTrace(TraceLevel level, string source, string message, Exception exception = null)
         {
-            ShowMessageInConsole(level, message, ex);
+            ShowMessageInConsole(level, message, exception);
 
             // Off turns off file logging only; the overload with a source still echoes to the
             // console.
@@ -76,7 +76,7 @@ namespace ZALDETIX.LyncFEService.Common
             // Lower TraceLevel values are more severe, so an entry is kept when it is at least as
             // severe as the minimum. This throws NullReferenceException if Start was never called.
             if (MinimumTraceLevel >= level && !_collection.IsAddingCompleted)
-                _collection.Add(new Tuple<TraceLevel, string, string, Exception>(level, source, message, ex));
+                _collection.Add(new Tuple<TraceLevel, string, string, Exception>(level, source, message, exception));
         }
 
         /// <summary>
