@@ -29,13 +29,19 @@ namespace ZALDETIX.LyncFEService
             // lowercase.
             var expiresHeader = allHeaders.FirstOrDefault(x => x.Type == "expires");
             // A REGISTER with Expires 0 removes the binding under SIP rules, so this is treated as
-            // a sign-out; it is only logged and nothing is unregistered.
+            // a sign-out, and a phone client's SIP address is unregistered.
             if (expiresHeader != null && expiresHeader.Value == "0")
             {
                 // User has logged out.
                 fileLogging.ToTrace(TraceLevel.Warning, this.ToString(), "User has logged out.", exception: null);
                 var user2 = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
                 fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + user2, exception: null);
+                var lyncEndpoint2 = new Utilities().ParseLyncEndpoint((allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value);
+                if (lyncEndpoint2.EndpointType == EndpointType.Mobile && lyncEndpoint2.SpecificEndpointType != SpecificEndpointType.Ipad)
+                {
+                    WindowsService.ZALDETIXConsumer.XLyncSipRegister(new Utilities().GetSipAddress(user2).ToLower(), lyncEndpoint2.Details, false);
+                }
+
                 return;
             }
 

@@ -13,13 +13,14 @@ namespace ZALDETIX.LyncFEService.Tests
         [Fact]
         public void ArgumentParserReadsSwitchesAndValues()
         {
-            var parser = new ArgumentParser(new[] { "-a", "--b=1", "/c:2", "-d", "\"x y\"", "-b=9", "-path", @"C:\dir", "-e" });
+            var parser = new ArgumentParser(new[] { "-a", "--b=1", "/c:2", "-d", "\"x y\"", "-b=9", "-path", @"C:\dir", "-host", "localhost:5310", "-e" });
 
             Assert.True(parser.GetBoolean("a"));
             Assert.Equal("1", parser.GetString("b"));
             Assert.Equal("2", parser.GetString("c"));
             Assert.Equal("x y", parser.GetString("d"));
             Assert.Equal(@"C:\dir", parser.GetString("path"));
+            Assert.Equal("localhost:5310", parser.GetString("host"));
             Assert.True(parser.GetBoolean("e"));
             Assert.False(parser.GetBoolean("missing"));
             Assert.Equal(string.Empty, parser.GetString("missing"));

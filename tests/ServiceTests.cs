@@ -17,7 +17,7 @@ namespace ZALDETIX.LyncFEService.Tests
         }
 
         [Fact]
-        public void OnlyAPhoneRegisterLandsInTheSipAddresses()
+        public void OnlyAPhoneRegisterLandsInTheSipAddressesUntilItsSignOut()
         {
             var windowsService = new WindowsService();
             windowsService.StartConsole(new string[0]);
@@ -25,7 +25,7 @@ namespace ZALDETIX.LyncFEService.Tests
             {
                 using (var client = new TcpClient("127.0.0.1", 5060))
                 {
-                    var requests = Register("<sip:user04@lync.example>", "iPhoneLync/5.4.1087.0 (iPhone iOS 8.1.2)", "Expires: 0\r\n")
+                    var requests = Register("<sip:user04@lync.example>", "iPhoneLync/5.4.1087.0 (iPhone iOS 8.1.2)")
                         + Register("<sip:user05@lync.example>", "UCCAPI/4.0.7577.0 OC/4.0.7577.0 (Microsoft Lync 2010)")
                         + Register("<sip:user06@lync.example>", "iPadLync/5.4.1087.0 (iPad iOS 8.1.2)")
                         + Register("\"User One\" <sip:User01@Lync.Example>", "iPhoneLync/5.4.1087.0 (iPhone iOS 8.1.2)");
@@ -33,7 +33,11 @@ namespace ZALDETIX.LyncFEService.Tests
                     client.GetStream().Write(bytes, 0, bytes.Length);
 
                     var stopwatch = Stopwatch.StartNew();
-                    while (!WindowsService.SipAddresses.Contains("sip:user01@lync.example") && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
+                    while (WindowsService.SipAddresses.Count < 2 && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
+                        Thread.Sleep(50);
+                    bytes = Encoding.UTF8.GetBytes(Register("<sip:user04@lync.example>", "iPhoneLync/5.4.1087.0 (iPhone iOS 8.1.2)", "Expires: 0\r\n"));
+                    client.GetStream().Write(bytes, 0, bytes.Length);
+                    while (WindowsService.SipAddresses.Contains("sip:user04@lync.example") && stopwatch.Elapsed < TimeSpan.FromSeconds(10))
                         Thread.Sleep(50);
                     Thread.Sleep(500);
                     Assert.Equal(new[] { "sip:user01@lync.example" }, WindowsService.SipAddresses);

@@ -28,7 +28,9 @@ namespace ZALDETIX.LyncFEService.Common
             foreach (var txt in args)
             {
                 // Look for new parameters (-,/ or --)
-                var parts = splitter.Split(txt, 3);
+                // Only a token that starts with a marker is a switch, so a value such as host:5310
+                // stays whole.
+                var parts = txt.StartsWith("-") || txt.StartsWith("/") ? splitter.Split(txt, 3) : new[] { txt };
 
                 // One part is a plain value, two is a bare switch, and three is a switch with its
                 // value joined by "=" or ":".

@@ -62,6 +62,7 @@ namespace ZALDETIX.LyncFEService.Common
             _collection.CompleteAdding();
             // Entries still queued after five minutes may never be written.
             _task.Wait(TimeSpan.FromMinutes(5));
+            _task = null;
         }
 
         public void ToTrace(TraceLevel level, string source, string message, Exception exception = null)

@@ -58,11 +58,11 @@ namespace ZALDETIX.LyncFEService.Common
             }
 
             // Details come from the last parenthesised part, e.g. "(Microsoft Lync 2010 Client)"
-            // gives "Microsoft Lync 2010 Client".
+            // gives "Microsoft Lync 2010 Client"; with none, Details is the whole User-Agent.
             if (lyncEndpoint != null)
             {
                 var lastDashIndex = userAgent.LastIndexOf('(') + 1;
-                var details = userAgent.Substring(lastDashIndex, userAgent.Length - lastDashIndex - 1);
+                var details = userAgent.Substring(lastDashIndex).Split(')')[0];
                 lyncEndpoint.Details = details;
             }
 

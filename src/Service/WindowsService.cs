@@ -123,7 +123,7 @@ namespace ZALDETIX.LyncFEService.Service
             }
             catch (Exception exception)
             {
-                fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "The application manifest failed to load.", exception);
+                fileLogging.ToTrace(TraceLevel.Error, this.ToString(), "The application manifest failed to load.", exception);
             }
 
             try
