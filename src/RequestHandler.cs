@@ -24,7 +24,7 @@ namespace ZALDETIX.LyncFEService
             // Resolve cannot supply it.
             var fileLogging = Container.Factory.Resolve<FileLogging>();
 
-            var allHeaders = ((Message)e.Request).AllHeaders.Cast<Header>().ToList();
+            var allHeaders = e.Request.AllHeaders.Cast<Header>().ToList();
             // Header names are compared in lowercase, so this relies on Header.Type being
             // lowercase.
             var expiresHeader = allHeaders.FirstOrDefault(x => x.Type == "expires");
@@ -34,12 +34,12 @@ namespace ZALDETIX.LyncFEService
             {
                 // User has logged out.
                 fileLogging.ToTrace(TraceLevel.Warning, this.ToString(), "User has logged out.", exception: null);
-                var user2 = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
-                fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + user2, exception: null);
-                var lyncEndpoint2 = new Utilities().ParseLyncEndpoint((allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value);
-                if (lyncEndpoint2.EndpointType == EndpointType.Mobile && lyncEndpoint2.SpecificEndpointType != SpecificEndpointType.Ipad)
+                var loggedOutUser = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
+                fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + loggedOutUser, exception: null);
+                var loggedOutEndpoint = new Utilities().ParseLyncEndpoint((allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value);
+                if (loggedOutEndpoint.EndpointType == EndpointType.Mobile && loggedOutEndpoint.SpecificEndpointType != SpecificEndpointType.Ipad)
                 {
-                    WindowsService.ZALDETIXConsumer.XLyncSipRegister(new Utilities().GetSipAddress(user2).ToLower(), lyncEndpoint2.Details, false);
+                    WindowsService.ZALDETIXConsumer.XLyncSipRegister(new Utilities().GetSipAddress(loggedOutUser).ToLower(), loggedOutEndpoint.Details, false);
                 }
 
                 return;

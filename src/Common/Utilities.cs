@@ -61,8 +61,8 @@ namespace ZALDETIX.LyncFEService.Common
             // gives "Microsoft Lync 2010 Client"; with none, Details is the whole User-Agent.
             if (lyncEndpoint != null)
             {
-                var lastDashIndex = userAgent.LastIndexOf('(') + 1;
-                var details = userAgent.Substring(lastDashIndex).Split(')')[0];
+                var detailsStartIndex = userAgent.LastIndexOf('(') + 1;
+                var details = userAgent.Substring(detailsStartIndex).Split(')')[0];
                 lyncEndpoint.Details = details;
             }
 
