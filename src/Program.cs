@@ -49,7 +49,6 @@ namespace ZALDETIX.LyncFEService
                     Console.WriteLine("Start the service with 'help' argument, to see help information about this service.");
                     Console.WriteLine("Press Enter to stop.\n");
 
-                    windowsService = new WindowsService();
                     windowsService.StartConsole(args);
                 }
                 catch (Exception exception)
