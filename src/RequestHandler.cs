@@ -28,29 +28,26 @@ namespace ZALDETIX.LyncFEService
             // Header names are compared in lowercase, so this relies on Header.Type being
             // lowercase.
             var expiresHeader = allHeaders.FirstOrDefault(x => x.Type == "expires");
+            var user = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
+            var userAgent =  (allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value;
+            var utilities = new Utilities();
+            var lyncEndpoint = utilities.ParseLyncEndpoint(userAgent);
             // A REGISTER with Expires 0 removes the binding under SIP rules, so this is treated as
             // a sign-out, and a phone client's SIP address is unregistered.
             if (expiresHeader != null && expiresHeader.Value == "0")
             {
                 // User has logged out.
                 fileLogging.ToTrace(TraceLevel.Warning, this.ToString(), "User has logged out.", exception: null);
-                var loggedOutUser = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
-                fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + loggedOutUser, exception: null);
-                var loggedOutEndpoint = new Utilities().ParseLyncEndpoint((allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value);
-                if (loggedOutEndpoint.EndpointType == EndpointType.Mobile && loggedOutEndpoint.SpecificEndpointType != SpecificEndpointType.Ipad)
+                fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + user, exception: null);
+                if (lyncEndpoint.EndpointType == EndpointType.Mobile && lyncEndpoint.SpecificEndpointType != SpecificEndpointType.Ipad)
                 {
-                    WindowsService.ZALDETIXConsumer.XLyncSipRegister(new Utilities().GetSipAddress(loggedOutUser).ToLower(), loggedOutEndpoint.Details, false);
+                    WindowsService.ZALDETIXConsumer.XLyncSipRegister(utilities.GetSipAddress(user).ToLower(), lyncEndpoint.Details, false);
                 }
 
                 return;
             }
 
             fileLogging.ToTrace(TraceLevel.Warning, this.ToString(), "User has logged in.", exception: null);
-
-            var user = (allHeaders.FirstOrDefault(x => x.Type == "to") ?? new Header("to", string.Empty)).Value;
-            var userAgent =  (allHeaders.FirstOrDefault(x => x.Type == "user-agent") ?? new Header("user-agent", string.Empty)).Value;
-            var utilities = new Utilities();
-            var lyncEndpoint = utilities.ParseLyncEndpoint(userAgent);
 
             fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "User: " + user, exception: null);
             fileLogging.ToTrace(TraceLevel.Verbose, this.ToString(), "EndpointType: " + lyncEndpoint.EndpointType, exception: null);
